@@ -5,7 +5,7 @@ using System.ComponentModel;
 using System.IO;
 using System.Threading;
 using System.Timers;
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon;
 using Logic;
 using NLog;
 using SIInformer2.NotifyIcon;
@@ -163,8 +163,7 @@ namespace SIInformer2.Logic
 
         /// <summary>
         /// The interval is IntervalOfSync minutes. A requested time in the future overrides it, and
-        /// a time already past falls back to the normal interval. Nothing is scheduled when sync is
-        /// off, so a running timer keeps its last schedule.
+        /// a time already past falls back to the normal interval. Turning sync off stops the timer.
         /// </summary>
         private void UpdateSyncIntervalAndStartTimer(DateTime? nextStart = null)
         {
@@ -186,10 +185,21 @@ namespace SIInformer2.Logic
                 _syncTimer.Interval = interval.TotalMilliseconds;
                 _syncTimer.Start();
             }
+            else
+            {
+                _syncTimer.Stop();
+            }
         }
 
+        /// <summary>
+        /// Does nothing while sync is off.
+        /// </summary>
         private void StartSync()
         {
+            if (!Setting.UseSync)
+            {
+                return;
+            }
             _authorListSync.Start(AuthorList, Setting.CurrentSyncPluginName, Setting.GetSyncParams(Setting.CurrentSyncPluginName));
         }
 
@@ -335,8 +345,8 @@ namespace SIInformer2.Logic
 
         /// <summary>
         /// Saves a deep copy on a separate thread so the UI keeps working. The RequiredSave flags
-        /// are cleared right after the copy is taken, and a sync is started every time, even when
-        /// nothing was saved.
+        /// are cleared right after the copy is taken, and a sync is started every time sync is on,
+        /// even when nothing was saved.
         /// </summary>
         private void ActionDelayedSave()
         {
@@ -660,7 +670,7 @@ namespace SIInformer2.Logic
                 return x.Properties.IsIgnored ? 1 : -1;
             }
             int result = String.Compare(x.Name, y.Name);
-            if (Setting.SortDirection != Operation.OperationEnum.Better)
+            if (Setting.SortDirection != ListSortDirection.Ascending)
             {
                 return -result;
             }
@@ -681,14 +691,14 @@ namespace SIInformer2.Logic
             result = Math.Sign(x.Properties.CreatedDateTime.Ticks - y.Properties.CreatedDateTime.Ticks);
             if (result != 0)
             {
-                if (Setting.SortDirection != Operation.OperationEnum.Better)
+                if (Setting.SortDirection != ListSortDirection.Ascending)
                 {
                     return -result;
                 }
                 return result;
             }
             result = String.Compare(x.Name, y.Name);
-            if (Setting.SortDirection != Operation.OperationEnum.Better)
+            if (Setting.SortDirection != ListSortDirection.Ascending)
             {
                 return -result;
             }
@@ -709,14 +719,14 @@ namespace SIInformer2.Logic
             result = Math.Sign(x.UpdateDateTime.Ticks - y.UpdateDateTime.Ticks);
             if (result != 0)
             {
-                if (Setting.SortDirection != Operation.OperationEnum.Better)
+                if (Setting.SortDirection != ListSortDirection.Ascending)
                 {
                     return -result;
                 }
                 return result;
             }
             result = String.Compare(x.Name, y.Name);
-            if (Setting.SortDirection != Operation.OperationEnum.Better)
+            if (Setting.SortDirection != ListSortDirection.Ascending)
             {
                 return -result;
             }

@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon;
 using SIInformer2.Logic;
 using SIInformer2.Utils;
 using SIInformer2.Window;

@@ -28,19 +28,19 @@ namespace SIInformer2.Utils
                     {
                         switch (aw.Type)
                         {
-                            case AuthorWarningType.NoParser:
+                            case AuthorWarningType.PluginNotFound:
                                 header += "- Парсер {0} не найден{1}".Fmt(aw.Warning, Environment.NewLine);
                                 break;
-                            case AuthorWarningType.ParserReturnNull:
+                            case AuthorWarningType.ParserNotWork:
                                 header += "- Парсер {0} не дал результатов{1}".Fmt(aw.Warning, Environment.NewLine);
                                 break;
-                            case AuthorWarningType.NoParserResult:
+                            case AuthorWarningType.NotParserType:
                                 header += "- Ни один из доступных парсеров не дал результатов{0}".Fmt(Environment.NewLine);
                                 break;
-                            case AuthorWarningType.MupltipleResult:
+                            case AuthorWarningType.MultipleParserType:
                                 header += "- Подходят несколько парсеров - {0}{1}".Fmt(aw.Warning, Environment.NewLine);
                                 break;
-                            case AuthorWarningType.IncorrectUrl:
+                            case AuthorWarningType.UnknownStatus:
                                 header += "- Страница автора недоступна{0}".Fmt( Environment.NewLine);
                                 break;
                             default:

@@ -4,7 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon;
 using Logic;
 using Microsoft.Win32;
 using NLog;
@@ -281,9 +281,8 @@ namespace SIInformer2.Window
             {
                 case "SortProperty":
                 case "SortDirection":
-                // These strings must match the property names raised by Setting character for
-                // character, or the list is not refreshed.
-                case "СommentControl":
+                // These strings match the property names raised by Setting.
+                case "CommentControl":
                     _authorListVM.Refresh();
                     break;
                 case "ThemeName":

@@ -519,17 +519,17 @@ namespace SIInformer2.Window
                 // of these warnings is set, no status is reported and the entry stays in Analyze.
                 if (ReferenceEquals(authorWithLastUpdate,authorFull))
                 {
-                    if (authorFull.Properties.ExistsWarningType(AuthorWarningType.PageError))
+                    if (authorFull.Properties.ExistsWarningType(AuthorWarningType.UnknownStatus))
                     {
                         worker.ReportProgress(1, new object[] { detectableAuthor, DetectableAuthorType.NoPage });
                         _log.Warn("[l2]" + "{0}/{1}: страница {2} недоступна".Fmt(i + 1, detectableAuthors.Count, detectableAuthor.CreatedUrl));    
                     }
-                    else if (authorFull.Properties.ExistsWarningType(AuthorWarningType.MultipleChoise))
+                    else if (authorFull.Properties.ExistsWarningType(AuthorWarningType.MultipleParserType))
                     {
                         worker.ReportProgress(1, new object[] { detectableAuthor, DetectableAuthorType.MultiParser });
                         _log.Info("[l2]" + "{0}/{1}: для страницы {2} подходит несколько парсеров '{3}'".Fmt(i + 1, detectableAuthors.Count, detectableAuthor.CreatedUrl, authorFull.Properties.Parser));
                     }
-                    else if (authorFull.Properties.ExistsWarningType(AuthorWarningType.NoParserLocated))
+                    else if (authorFull.Properties.ExistsWarningType(AuthorWarningType.NotParserType))
                     {
                         worker.ReportProgress(1, new object[] { detectableAuthor, DetectableAuthorType.NoParser });
                         _log.Info("[l2]" + "{0}/{1}: для страницы {2} не найден подходящий парсер".Fmt(i + 1, detectableAuthors.Count, detectableAuthor.CreatedUrl));    

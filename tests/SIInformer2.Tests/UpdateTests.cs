@@ -1,0 +1,72 @@
+using System.Linq;
+using System.Windows.Threading;
+using System.Xml.Linq;
+using Logic;
+using SIInformer2.Utils;
+using Xunit;
+
+namespace SIInformer2.Tests
+{
+    public class UpdateTests
+    {
+        private class NoProxy : IWebSetting
+        {
+            public ProxySetting ProxySetting
+            {
+                get { return new ProxySetting(); }
+            }
+        }
+
+        [Fact]
+        public void PageIsDownloadedParsedMergedAndWrittenToRss()
+        {
+            using (var server = new LocalServer())
+            {
+                string url = server.BaseUrl + SamLibPages.AuthorPath.TrimStart('/');
+                var web = new WEB(new NoProxy());
+                server.Pages[SamLibPages.AuthorPath] = SamLibPages.Page("120", false);
+                var first = PluginManager.GetInstance().Parse(url, web.DownloadData(url).ConvertToString());
+
+                Assert.Equal("SamLib", first.Item1);
+                Author author = first.Item2;
+                Assert.Equal("Петров Андрей", author.Name);
+                Assert.Equal(url, author.URL);
+                AuthorText povest = author.Texts[0];
+                Assert.Equal(new object[] {"Повесть", "povest.shtml", 120, "Фэнтези", 12, "Повести", "О драконах & рыцарях"},
+                             new object[] {povest.Name, povest.RelativeURL, povest.Size, povest.Genres, povest.CommentCount, povest.SectionName, povest.Description});
+                AuthorText rasskaz = author.Texts[1];
+                Assert.Equal(new object[] {"Рассказ", 15, "Рассказы", 0, ""},
+                             new object[] {rasskaz.Name, rasskaz.Size, rasskaz.SectionName, rasskaz.CommentCount, rasskaz.Description});
+
+                server.Pages[SamLibPages.AuthorPath] = SamLibPages.Page("130", true);
+                Author second = PluginManager.GetInstance().Parse(url, web.DownloadData(url).ConvertToString()).Item2;
+                Assert.True(author.UniteInfo(second, Dispatcher.CurrentDispatcher, false));
+
+                Assert.True(author.IsNew);
+                Assert.Equal(new[] {"povest.shtml", "novyj.shtml", "rasskaz.shtml"}, author.Texts.Select(t => t.RelativeURL));
+                Assert.Equal(IsNewFlags.Size, author.Texts[0].IsNewFlags);
+                Assert.Equal(120, author.Texts[0].PrevSize);
+                Assert.Equal(IsNewFlags.NewText, author.Texts[1].IsNewFlags);
+                Assert.False(author.Texts[2].IsNew);
+
+                var written = new RssChannel();
+                written.Add(author);
+                var channel = new RssChannel(written.GenerateRss(10));
+                channel.Add(author);
+                var items = XDocument.Parse(channel.GenerateRss(10)).Descendants("item").ToList();
+                Assert.Equal(2, items.Count);
+                Assert.Contains(items, i => i.Element("title").Value == "Петров Андрей: Новый" &&
+                                            i.Element("link").Value == server.BaseUrl + "p/petrov/novyj.shtml");
+            }
+        }
+
+        [Fact]
+        public void PageOfAnotherSiteGivesNoParserResult()
+        {
+            var result = PluginManager.GetInstance().Parse("http://127.0.0.1/other.html", "<html><title>Другой сайт</title><DL><DT><li><A HREF=a.shtml><b>A</b></A></DL></html>");
+
+            Assert.Equal("", result.Item1);
+            Assert.Null(result.Item2);
+        }
+    }
+}
