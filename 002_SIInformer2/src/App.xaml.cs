@@ -8,7 +8,7 @@ using SIInformer2.Window;
 namespace SIInformer2
 {
     /// <summary>
-    /// Starts MainWindow. A second start of the program signals the running one, which brings its
+    /// Starts Window/MainWindow.xaml. A second start of the program signals the running one, which brings its
     /// window forward, and exits. No logger is requested before MainWindow's constructor registers
     /// the "Reverse" target type.
     /// </summary>
@@ -29,6 +29,7 @@ namespace SIInformer2
             }
             new Thread(WaitSecondCopy) {IsBackground = true}.Start();
             base.OnStartup(e);
+            new Window.MainWindow().Show();
         }
 
         private void WaitSecondCopy()
