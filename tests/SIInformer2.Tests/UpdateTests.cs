@@ -2,6 +2,7 @@ using System.Linq;
 using System.Windows.Threading;
 using System.Xml.Linq;
 using Logic;
+using PluginInterface;
 using SIInformer2.Utils;
 using Xunit;
 
@@ -58,6 +59,21 @@ namespace SIInformer2.Tests
                 Assert.Contains(items, i => i.Element("title").Value == "Петров Андрей: Новый" &&
                                             i.Element("link").Value == server.BaseUrl + "p/petrov/novyj.shtml");
             }
+        }
+
+        [Fact]
+        public void AnyAddressOfTheAuthorGivesTheSameAuthorAndCacheNames()
+        {
+            IParserPlugin parser = PluginManager.GetInstance().GetParsePlugin("samlib");
+            string page = SamLibPages.Page("1", false);
+
+            foreach (string url in new[] {"http://127.0.0.1/p/petrov_a_a", "http://127.0.0.1/p/petrov_a_a/index.shtml"})
+            {
+                Assert.Equal("http://127.0.0.1/p/petrov_a_a/indexdate.shtml", parser.Parse(url, page).URL);
+                Assert.Equal("p_petrov_a_a", parser.GetUniqueNameFromAuthor(url));
+                Assert.Equal("http://127.0.0.1/p/petrov_a_a/text.shtml", parser.CombineTextUrl(url, "text.shtml"));
+            }
+            Assert.Equal("text", parser.GetUniqueNameFromAuthorText("text.shtml"));
         }
 
         [Fact]
