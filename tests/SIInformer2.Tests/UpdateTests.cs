@@ -49,6 +49,8 @@ namespace SIInformer2.Tests
                 Assert.Equal(120, author.Texts[0].PrevSize);
                 Assert.Equal(IsNewFlags.NewText, author.Texts[1].IsNewFlags);
                 Assert.False(author.Texts[2].IsNew);
+                Author unchanged = PluginManager.GetInstance().Parse(url, web.DownloadData(url).ConvertToString()).Item2;
+                Assert.False(author.UniteInfo(unchanged, Dispatcher.CurrentDispatcher, false));
 
                 var written = new RssChannel();
                 written.Add(author);
