@@ -17,12 +17,6 @@ namespace StickyWindows
         NativeBehaviors NativeBehaviors { get; set; }
     }
 
-    /// <summary> Handles the messages of the window it is added to. </summary>
-    public interface INativeBehavior
-    {
-        IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled);
-    }
-
     /// <summary> The windows that snap to each other. </summary>
     public static class WindowManager
     {
@@ -41,7 +35,7 @@ namespace StickyWindows
     }
 
     /// <summary> The behaviors of one window, fed with its messages. </summary>
-    public class NativeBehaviors : Collection<INativeBehavior>
+    public class NativeBehaviors : Collection<SnapToBehavior>
     {
         public NativeBehaviors(Window window)
         {
@@ -62,19 +56,14 @@ namespace StickyWindows
     }
 
     /// <summary> Snaps OriginalForm to the work area and to the other registered windows. </summary>
-    public class SnapToBehavior : INativeBehavior
+    public class SnapToBehavior
     {
         private const int WmMoving = 0x0216;
 
-        public SnapToBehavior()
-        {
-            SnapDistance = 10;
-        }
+        /// <summary> in device pixels </summary>
+        private const int SnapDistance = 10;
 
         public Window OriginalForm { get; set; }
-
-        /// <summary> in device pixels </summary>
-        public int SnapDistance { get; set; }
 
         [StructLayout(LayoutKind.Sequential)]
         private struct Rect
@@ -118,7 +107,7 @@ namespace StickyWindows
         }
 
         /// <summary> The move that brings the nearer edge onto a line closer than SnapDistance. </summary>
-        private int Shift(int start, int end, IEnumerable<double> lines)
+        private static int Shift(int start, int end, IEnumerable<double> lines)
         {
             int best = 0;
             int bestDistance = SnapDistance + 1;

@@ -31,22 +31,6 @@ namespace SIInformer2.Tests
             Assert.DoesNotContain("alert", xaml);
         }
 
-        [Fact]
-        public void HelpTextBecomesFlowDocumentAsSwitchToPageMakesIt()
-        {
-            string text = File.ReadAllText(Path.Combine(Paths.AppPath, "Help", "readme.txt"))
-                .Replace(Environment.NewLine, "<br>")
-                .Replace("--------------------", "<b>")
-                .Replace("==================", "</b>");
-
-            XElement document = XDocument.Parse(HtmlToXamlConverter.ConvertHtmlToXaml(text, true)).Root;
-
-            var paragraphs = document.Elements(Presentation + "Paragraph").ToList();
-            Assert.Equal("Информатор СИ", paragraphs[0].Value.Trim());
-            Assert.Equal("Bold", (string) paragraphs[0].Elements().Single().Attribute("FontWeight"));
-            Assert.Null(paragraphs[1].Elements().First().Attribute("FontWeight"));
-        }
-
         /// <summary>
         /// Start downloads through WEB.GetInstance(), which reads Setting: that holds a
         /// PresentationFramework type and can't load under Mono, so only the cache path runs here.

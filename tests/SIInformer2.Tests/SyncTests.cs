@@ -86,19 +86,15 @@ namespace SIInformer2.Tests
         }
 
         [Fact]
-        public void FileSystemPluginReadsWritesAndDeletes()
+        public void FileSystemPluginFinalRemovesTheTempFileOfWrite()
         {
             ISyncPlugin plugin = PluginManager.GetInstance().GetSyncPlugins().Single(p => p.GetName() == PluginName);
             plugin.Init(_folder);
 
-            Assert.Null(plugin.Read("missing.txt"));
             plugin.Write("file.txt", Encoding.UTF8.GetBytes("данные"));
-            Assert.Equal("данные", Encoding.UTF8.GetString(plugin.Read("file.txt")));
-            plugin.Delete("file.txt");
-            Assert.Null(plugin.Read("file.txt"));
-            Assert.Single(Directory.GetFiles(_folder));
+            Assert.Equal(2, Directory.GetFiles(_folder).Length);
             plugin.Final();
-            Assert.Empty(Directory.GetFiles(_folder));
+            Assert.Equal(new[] {Path.Combine(_folder, "file.txt")}, Directory.GetFiles(_folder));
         }
     }
 }

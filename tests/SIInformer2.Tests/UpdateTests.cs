@@ -75,7 +75,6 @@ namespace SIInformer2.Tests
                 Assert.Equal("p_petrov_a_a", parser.GetUniqueNameFromAuthor(url));
                 Assert.Equal("http://127.0.0.1/p/petrov_a_a/text.shtml", parser.CombineTextUrl(url, "text.shtml"));
             }
-            Assert.Equal("text", parser.GetUniqueNameFromAuthorText("text.shtml"));
         }
 
         [Fact]

@@ -163,7 +163,8 @@ namespace SIInformer2.Logic
 
         /// <summary>
         /// The interval is IntervalOfSync minutes. A requested time in the future overrides it, and
-        /// a time already past falls back to the normal interval. Turning sync off stops the timer.
+        /// a time already past falls back to the normal interval. Nothing is scheduled when sync is
+        /// off, so a running timer keeps its last schedule.
         /// </summary>
         private void UpdateSyncIntervalAndStartTimer(DateTime? nextStart = null)
         {
@@ -184,10 +185,6 @@ namespace SIInformer2.Logic
                 _syncTimer.Stop();
                 _syncTimer.Interval = interval.TotalMilliseconds;
                 _syncTimer.Start();
-            }
-            else
-            {
-                _syncTimer.Stop();
             }
         }
 

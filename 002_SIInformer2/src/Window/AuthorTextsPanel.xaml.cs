@@ -81,11 +81,6 @@ namespace SIInformer2.Window
             }
         }
 
-        private void MarkIsReadClick(object sender, RoutedEventArgs e)
-        {
-            MarkIsRead(((FrameworkElement) sender).DataContext as AuthorText);
-        }
-
         /// <summary>
         /// The author stays new while he has new texts.
         /// </summary>
