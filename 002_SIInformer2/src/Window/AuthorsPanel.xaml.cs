@@ -104,6 +104,13 @@ namespace SIInformer2.Window {
       }
     }
 
+    /// <summary>
+    /// A button in a row acts on the selected row, so pressing anywhere in a row selects it first.
+    /// </summary>
+    private void AuthorsListBoxItemPreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e) {
+      sender.Like<ListBoxItem>().IsSelected = true;
+    }
+
     private object SelectedValue {
       get { return AuthorsListBox.SelectedItem; }
     }
@@ -206,9 +213,7 @@ namespace SIInformer2.Window {
       }
 
       if (e.Key == Key.R && Keyboard.Modifiers == ModifierKeys.Control && SelectedValue is Author && !SelectedValue.Like<Author>().Properties.IsRenamed) {
-        // Only sets the flag, which makes the name box editable via the DataTrigger; the handlers
-        // of TbtnRenameAuthorStart are not attached on this path.
-        SelectedValue.Like<Author>().Properties.IsRenamed = true;
+        TbtnRenameAuthorStart(null, null);
         e.Handled = true;
       }
 
@@ -241,7 +246,7 @@ namespace SIInformer2.Window {
       var tb = GetFrameworkElementWithName(_renamedListBoxItem, "NameTextBox").Like<TextBox>();
       tb.PreviewKeyUp -= RenameAuthorKeyUp;
       tb.LostFocus -= TbtnRenameAuthorEnd;
-      SelectedValue.Like<Author>().Properties.IsRenamed = false;
+      _renamedListBoxItem.DataContext.Like<Author>().Properties.IsRenamed = false;
     }
 
     private void RenameAuthorKeyUp(object sender, KeyEventArgs e) {
