@@ -8,7 +8,7 @@ using SIInformer2.Window;
 namespace SIInformer2
 {
     /// <summary>
-    /// Starts Window/MainWindow.xaml. A second start of the program signals the running one, which brings its
+    /// Creates and shows MainWindow, unless it is shutting down to update the program. A second start of the program signals the running one, which brings its
     /// window forward, and exits. No logger is requested before MainWindow's constructor registers
     /// the "Reverse" target type.
     /// </summary>
@@ -29,14 +29,22 @@ namespace SIInformer2
             }
             new Thread(WaitSecondCopy) {IsBackground = true}.Start();
             base.OnStartup(e);
-            new Window.MainWindow().Show();
+            var window = new Window.MainWindow();
+            if (ShutdownMode != ShutdownMode.OnExplicitShutdown)
+                window.Show();
         }
 
         private void WaitSecondCopy()
         {
             while (_secondCopySignal.WaitOne())
             {
-                Dispatcher.BeginInvoke(new Action(() => Window.MainWindow.GetInstance().StartSecondCopy()));
+                Dispatcher.BeginInvoke(new Action(() =>
+                {
+                    // The window App created, which may still be loading.
+                    var window = Current.MainWindow as Window.MainWindow;
+                    if (window != null)
+                        window.StartSecondCopy();
+                }));
             }
         }
 

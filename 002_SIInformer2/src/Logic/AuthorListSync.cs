@@ -63,7 +63,8 @@ namespace SIInformer2.Logic
         public event SyncProgressEventHandler SyncProgress;
 
         /// <summary>
-        /// Syncs a copy of the list in the background; a call while a sync runs is dropped.
+        /// Syncs a copy of the list in the background; a call while a sync runs is dropped. The copy
+        /// is taken on the calling thread, which is to be the one that changes the list.
         /// </summary>
         public void Start(AuthorList authorList, string pluginName, string parameters)
         {
@@ -72,28 +73,16 @@ namespace SIInformer2.Logic
                 return;
             }
             var copy = new AuthorList();
-            Exception error = null;
-            try
-            {
-                copy.DeepCopy(authorList);
-            }
-            catch (Exception e)
-            {
-                error = e;
-            }
-            new Thread(() => Sync(copy, pluginName, parameters, error)) {IsBackground = true}.Start();
+            copy.DeepCopy(authorList);
+            new Thread(() => Sync(copy, pluginName, parameters)) {IsBackground = true}.Start();
         }
 
-        private void Sync(AuthorList local, string pluginName, string parameters, Exception error)
+        private void Sync(AuthorList local, string pluginName, string parameters)
         {
             InvokeSyncProgress(new SyncProgressEventHandlerArgs {Type = SyncProgressType.Start});
             var args = new SyncProgressEventHandlerArgs {Type = SyncProgressType.Complete, UpdatedList = new List<Author>()};
             try
             {
-                if (error != null)
-                {
-                    throw error;
-                }
                 ISyncPlugin plugin = PluginManager.GetInstance().GetSyncPlugin(pluginName);
                 if (plugin == null)
                 {

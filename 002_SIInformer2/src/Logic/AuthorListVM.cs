@@ -99,9 +99,8 @@ namespace SIInformer2.Logic
             _authorListSync = new AuthorListSync();
             _authorListSync.SyncProgress += SyncProgressMethod;
             _syncTimer = new Timer {AutoReset = false};
-            // This handler calls StartSync directly on the timer thread, without going through the
-            // dispatcher.
-            _syncTimer.Elapsed += (o, e) => StartSync();
+            // StartSync copies the list, so it runs on the UI thread, which changes the list.
+            _syncTimer.Elapsed += (o, e) => MainWindow.GetInstance().Dispatcher.Invoke(new Action(StartSync));
 
             InitDelayedSaveTimer();
 
@@ -483,14 +482,14 @@ namespace SIInformer2.Logic
                     RaisePropertyChanged("AuthorListIsUpdated");
 
                     // An "autoclose" argument, in any letter case and anywhere after the program
-                    // path, closes the window after one completed pass; this allows unattended
-                    // runs.
+                    // path, closes the program after one completed pass, as the tray's Exit does;
+                    // this allows unattended runs.
                     string[] args = Environment.GetCommandLineArgs();
                     for (int i = 1; i < args.Length; i++)
                     {
                         if (args[i].ToLowerInvariant() == "autoclose")
                         {
-                            Application.Current.MainWindow.Close();
+                            MainWindow.GetInstance().CloseClick(null, null);
                         }
                     }
                     break;

@@ -795,7 +795,8 @@ namespace SIInformer2.Window
             // сформировать список авторов
             var authorText = new System.Text.StringBuilder();
             foreach (var author in _authorListVM.AuthorList)
-                authorText.AppendLine(author.URL);
+                if (!author.IsRemove)
+                    authorText.AppendLine(author.URL);
 
             // выбрать файл
             SaveFileDialog openDlg = new SaveFileDialog
@@ -860,7 +861,7 @@ namespace SIInformer2.Window
         }
 
         /// <summary> обработчик события - закрыть программу </summary>
-        private void CloseClick(object sender, RoutedEventArgs e)
+        public void CloseClick(object sender, RoutedEventArgs e)
         {
             _closeHowToMinimize = false;
             Close();
