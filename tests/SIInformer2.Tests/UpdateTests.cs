@@ -1,4 +1,10 @@
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Threading;
 using System.Xml.Linq;
 using Logic;
@@ -10,12 +16,9 @@ namespace SIInformer2.Tests
 {
     public class UpdateTests
     {
-        private class NoProxy : IWebSetting
+        private class WebSetting : IWebSetting
         {
-            public ProxySetting ProxySetting
-            {
-                get { return new ProxySetting(); }
-            }
+            public ProxySetting ProxySetting { get; set; } = new ProxySetting();
         }
 
         [Fact]
@@ -24,7 +27,7 @@ namespace SIInformer2.Tests
             using (var server = new LocalServer())
             {
                 string url = server.BaseUrl + SamLibPages.AuthorPath.TrimStart('/');
-                var web = new WEB(new NoProxy());
+                var web = new WEB(new WebSetting());
                 server.Pages[SamLibPages.AuthorPath] = SamLibPages.Page("120", false);
                 var first = PluginManager.GetInstance().Parse(url, web.DownloadData(url).ConvertToString());
 
@@ -61,6 +64,38 @@ namespace SIInformer2.Tests
                 Assert.Contains(items, i => i.Element("title").Value == "Петров Андрей: Новый" &&
                                             i.Element("link").Value == server.BaseUrl + "p/petrov/novyj.shtml");
             }
+        }
+
+        [Fact]
+        public void SecurePageGoesThroughTheProxyNamedByHost()
+        {
+            var proxy = new TcpListener(IPAddress.Loopback, 0);
+            proxy.Start();
+            try
+            {
+                var setting = new WebSetting {ProxySetting = {UseProxy = true, Address = "localhost", Port = ((IPEndPoint) proxy.LocalEndpoint).Port}};
+                new Thread(() => new WEB(setting).DownloadData("https://author.invalid/p/petrov/indexdate.shtml")) {IsBackground = true}.Start();
+
+                Task<TcpClient> request = proxy.AcceptTcpClientAsync();
+                Assert.True(request.Wait(10000));
+                using (TcpClient client = request.Result)
+                {
+                    Assert.Equal("CONNECT author.invalid:443 HTTP/1.1", new StreamReader(client.GetStream()).ReadLine());
+                }
+            }
+            finally
+            {
+                proxy.Stop();
+            }
+        }
+
+        [Fact]
+        public void FeedItemsOfAnyGuidCanBeHashed()
+        {
+            var items = new HashSet<RssItem> {new RssItem(), new RssItem {Guid = "http://127.0.0.1/p/petrov/povest.shtml"}, new RssItem {Guid = "-42"}};
+
+            Assert.Equal(3, items.Count);
+            Assert.Equal(-42, new RssItem {Guid = "-42"}.GetHashCode());
         }
 
         [Fact]

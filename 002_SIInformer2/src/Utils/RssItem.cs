@@ -37,11 +37,12 @@ namespace SIInformer2.Utils
     public string Guid { get; set; }
 
     /// <summary>
-    /// Throws unless Guid holds a decimal number within int range.
+    /// A Guid that holds a decimal number within int range is its own hash.
     /// </summary>
     public override int GetHashCode()
     {
-      return int.Parse(Guid);
+      int hash;
+      return int.TryParse(Guid, out hash) ? hash : Guid.GetHashCode();
     }
   }
 }

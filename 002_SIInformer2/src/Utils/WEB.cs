@@ -39,7 +39,7 @@ namespace SIInformer2.Utils
                 if (_proxySetting.UseProxy)
                 {
                     IPAddress address;
-                    if (!IPAddress.TryParse(_proxySetting.Address, out address))
+                    if (!IPAddress.TryParse(_proxySetting.Address, out address) && Uri.CheckHostName(_proxySetting.Address) == UriHostNameType.Unknown)
                     {
                         throw new ArgumentException("Некорректный адрес прокси сервера");
                     }
@@ -69,14 +69,17 @@ namespace SIInformer2.Utils
                         ++attempt;
                         continue;
                     }
+                    client.Dispose();
                     return data;
                 }
+                client.Dispose();
                 return null;
             }
 
             // Асинхронная загрузка 
             client.DownloadProgressChanged += progress;
             client.DownloadDataCompleted += complete;
+            SetHttpHeaders(client, null);
             client.DownloadDataAsync(new Uri(url));
             return null;
         }
@@ -93,8 +96,8 @@ namespace SIInformer2.Utils
 
         private static string NormalizeURL(string url)
         {
-            url = url.ToLowerInvariant();
-            return ((!url.StartsWith("http://") && !url.StartsWith("ftp://")) ? ("http://" + url) : url);
+            string lowerUrl = url.ToLowerInvariant();
+            return ((!lowerUrl.StartsWith("http://") && !lowerUrl.StartsWith("https://") && !lowerUrl.StartsWith("ftp://")) ? ("http://" + url) : url);
         }
 
         private static void SetHttpHeaders(WebClient client, string referer)
