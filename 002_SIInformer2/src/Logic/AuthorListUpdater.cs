@@ -145,7 +145,8 @@ namespace SIInformer2.Logic
             {
                 if (_worker.CancellationPending)
                 {
-                    break;
+                    e.Cancel = true;
+                    return;
                 }
                 // Interval is in hours, as the TimeSpan(days, hours, ...) argument shows; an
                 // interval of 0 lets every author through on each pass.
@@ -242,6 +243,12 @@ namespace SIInformer2.Logic
                         {
                             _log.Warn("{1}/{2}: Закачка книги '{0}' прервана по таймауту".Fmt(texts[i].Name, i + 1, authors.Count));
                             item.Stop();
+                        }
+                        else
+                        {
+                            // Only a set event is closed: after a timeout a late completion may
+                            // still set it.
+                            _manualEvent.Close();
                         }
                     }
                 }

@@ -40,10 +40,10 @@ namespace SIInformer2.Utils
 
       var intervalType = ((string)value).Remove(0, nums.Length).Trim();
 
-      long num;
+      int num;
 
-      // The number is returned as read; an unknown unit, no digits or a long overflow give 1.
-      return ((intervalType == "" || intervalType == "минут" || intervalType == "час" || intervalType == "часа" || intervalType == "часов") && long.TryParse(nums, out num)) ? num : 1;
+      // The number is returned as read; an unknown unit, no digits or an int overflow give 1.
+      return ((intervalType == "" || intervalType == "минут" || intervalType == "час" || intervalType == "часа" || intervalType == "часов") && int.TryParse(nums, out num)) ? num : 1;
     }
 
     #endregion

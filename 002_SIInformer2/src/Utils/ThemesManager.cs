@@ -33,10 +33,13 @@ namespace SIInformer2.Utils
       // The name is taken without extension, as GetThemes returns it; a missing file throws.
       var path = Path.Combine (Paths.ColorSchemePath, theme) + ".xaml";
 
-      // A file whose root is not a ResourceDictionary yields null.
-      var resourceDictionary = XamlReader.Load (File.OpenRead (path)) as ResourceDictionary;
+      using (var stream = File.OpenRead (path))
+      {
+        // A file whose root is not a ResourceDictionary yields null.
+        var resourceDictionary = XamlReader.Load (stream) as ResourceDictionary;
 
-      return resourceDictionary;
+        return resourceDictionary;
+      }
     }
 
     public static void ApplyTheme(this Application app, string theme)

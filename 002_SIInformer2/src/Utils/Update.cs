@@ -211,6 +211,13 @@ namespace SIInformer2.Utils
                         } while (len > 0);
                         gz.Close();
 
+                        // Проверка hash-суммы, если она есть в описании обновления
+                        if (fi.SHA1 != null && string.Compare(fi.SHA1, BitConverter.ToString(SHA1.Create().ComputeHash(ms.ToArray())).Replace("-", ""), true) != 0)
+                        {
+                            log.Warn("[L1]Hash-сумма файла '{0}' не совпадает с описанием обновления. Обновление прерывается", fi.FileName);
+                            return;
+                        }
+
                         // сохранение в файле
                         string fileName = Path.Combine(UpdateDirectory, fi.FileName);
 

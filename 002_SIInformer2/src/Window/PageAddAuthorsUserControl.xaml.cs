@@ -315,7 +315,7 @@ namespace SIInformer2.Window
         {
             // Text is parsed only if it has a line break after trimming. A single-line input adds
             // nothing here, which is why the clipboard path falls back to AddAsString.
-            if (text.Trim().IndexOf(Environment.NewLine) >= 0)
+            if (text.Trim().IndexOf('\n') >= 0)
             {
                 var matches = _regex.Matches(text);
                 _log.Trace("Парсинг текста выполнен. Всего адресов {0}", matches.Count);
@@ -509,7 +509,10 @@ namespace SIInformer2.Window
             for (int i = 0; i < detectableAuthors.Count; i++)
             {
                 if (worker.CancellationPending)
+                {
+                    e.Cancel = true;
                     return;
+                }
                 var detectableAuthor = detectableAuthors[i];
                 worker.ReportProgress(1, new object[] {detectableAuthor, DetectableAuthorType.Analyze});
                 var authorFull = Author.GetFromUrl(detectableAuthor.CreatedUrl);
