@@ -343,7 +343,7 @@ namespace SIInformer2.Logic
 			}
 			
 			// присвоение имени
-			string visualName = Name != "{6C9B5C3E-A21C-4B6C-B985-062A236A7EDA}"
+			string visualName = Name != AuthorProperties.NoTagsName
 				? Name
 				: "Без тегов";
 			// Example: 5 tagged authors with 2 new give "Fantasy (5/2)". With none new they give

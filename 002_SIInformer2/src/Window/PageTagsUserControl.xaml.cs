@@ -81,7 +81,7 @@ namespace SIInformer2.Window
             foreach (var t in list)
             {
                 // The tag with this name is never shown in the cloud.
-                if (t.Tagname != "{6C9B5C3E-A21C-4B6C-B985-062A236A7EDA}")
+                if (t.Tagname != AuthorProperties.NoTagsName)
                 {
                     var w = System.Windows.FontWeights.Regular;
                     var color = _unSelectedTagTextBrush;
