@@ -94,10 +94,10 @@ namespace SIInformer2.Logic
                 IParserPlugin parserPlugin = pluginManager.GetParsePlugin(author.Properties.Parser);
                 if (parserPlugin != null)
                 {
-                    Author item2 = parserPlugin.Parse(author.URL, pageString);
-                    if (item2 != null)
+                    Author parsedAuthor = parserPlugin.Parse(author.URL, pageString);
+                    if (parsedAuthor != null)
                     {
-                        return item2;
+                        return parsedAuthor;
                     }
                     dispatcher.Invoke(new Action<Author, AuthorWarning>(AuthorAddWarning), author,
                                       new AuthorWarning

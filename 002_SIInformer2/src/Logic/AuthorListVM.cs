@@ -427,9 +427,9 @@ namespace SIInformer2.Logic
         /// Called from the worker completion and from inside DoWork, so the busy flag is sent to
         /// the UI thread. Every final message reschedules the next automatic update.
         /// </summary>
-        private void UpdaterProgress(AuthorListUpdater updater, UpdateProgressMessage m, AuthorList l)
+        private void UpdaterProgress(AuthorListUpdater updater, UpdateProgressMessage message, AuthorList updatedAuthors)
         {
-            switch (m)
+            switch (message)
             {
                 case UpdateProgressMessage.Start:
                     _synchronizationContext.Send(o => RaisePropertyChanged("AuthorListIsUpdated"), null);
@@ -447,16 +447,16 @@ namespace SIInformer2.Logic
                     break;
                 case UpdateProgressMessage.Complete:
                     UpdateIntervalAndStartTimer();
-                    _log.Info("[l1]Обновление списка авторов выполнено (обновилось {0} авторов)", l.Count);
-                    if (l.Count > 0)
+                    _log.Info("[l1]Обновление списка авторов выполнено (обновилось {0} авторов)", updatedAuthors.Count);
+                    if (updatedAuthors.Count > 0)
                     {
                         TaskbarIcon ntfyIcon = MainWindow.GetInstance().NotifyIcon;
                         ntfyIcon.IconSource =
                             new System.Windows.Media.Imaging.BitmapImage(
                                 new Uri("pack://application:,,,/Icons/tray_new.ico"));
-                        var tn = new TrayBalloon(l);
+                        var balloon = new TrayBalloon(updatedAuthors);
                         // The balloon stays for 15000 ms, and the tray icon changes to mark news.
-                        ntfyIcon.ShowCustomBalloon(tn, PopupAnimation.Scroll, 15000);
+                        ntfyIcon.ShowCustomBalloon(balloon, PopupAnimation.Scroll, 15000);
                     }
                     StartSync();
 
@@ -494,7 +494,7 @@ namespace SIInformer2.Logic
                     }
                     break;
                 default:
-                    throw new ArgumentOutOfRangeException("m");
+                    throw new ArgumentOutOfRangeException("message");
             }
         }
 

@@ -17,28 +17,28 @@ namespace SIInformer2.Utils
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            // value must be a List<AuthorWarning>; null fails at ws.Count.
-            List<AuthorWarning> ws = (List<AuthorWarning>) value;
+            // value must be a List<AuthorWarning>; null fails at warnings.Count.
+            List<AuthorWarning> warnings = (List<AuthorWarning>) value;
 
             switch ((string) parameter)
             {
                 case "ToolTip":
-                    var header = "Предупреждений: {0}{1}".Fmt(ws.Count, Environment.NewLine);
-                    foreach (AuthorWarning aw in ws)
+                    var header = "Предупреждений: {0}{1}".Fmt(warnings.Count, Environment.NewLine);
+                    foreach (AuthorWarning authorWarning in warnings)
                     {
-                        switch (aw.Type)
+                        switch (authorWarning.Type)
                         {
                             case AuthorWarningType.PluginNotFound:
-                                header += "- Парсер {0} не найден{1}".Fmt(aw.Warning, Environment.NewLine);
+                                header += "- Парсер {0} не найден{1}".Fmt(authorWarning.Warning, Environment.NewLine);
                                 break;
                             case AuthorWarningType.ParserNotWork:
-                                header += "- Парсер {0} не дал результатов{1}".Fmt(aw.Warning, Environment.NewLine);
+                                header += "- Парсер {0} не дал результатов{1}".Fmt(authorWarning.Warning, Environment.NewLine);
                                 break;
                             case AuthorWarningType.NotParserType:
                                 header += "- Ни один из доступных парсеров не дал результатов{0}".Fmt(Environment.NewLine);
                                 break;
                             case AuthorWarningType.MultipleParserType:
-                                header += "- Подходят несколько парсеров - {0}{1}".Fmt(aw.Warning, Environment.NewLine);
+                                header += "- Подходят несколько парсеров - {0}{1}".Fmt(authorWarning.Warning, Environment.NewLine);
                                 break;
                             case AuthorWarningType.UnknownStatus:
                                 header += "- Страница автора недоступна{0}".Fmt( Environment.NewLine);
@@ -49,7 +49,7 @@ namespace SIInformer2.Utils
                     }
                     return header + "Клик по иконке очистит список предупреждений.";
                 case "Count":
-                    return ws.Count;
+                    return warnings.Count;
                 default:
                     throw new ArgumentException("parameter");
             }

@@ -8,7 +8,7 @@ namespace SIInformer2.Utils
   {
     #region Const
 
-    const string Newer = "Никогда";
+    const string Never = "Никогда";
 
     #endregion
 
@@ -34,7 +34,7 @@ namespace SIInformer2.Utils
     public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
     {
       // The "never" label maps to 0, the same value Parse shows as that label.
-      if ((string) value == Newer)
+      if ((string) value == Never)
       {
         return 0;
       }
@@ -73,7 +73,7 @@ namespace SIInformer2.Utils
     {
       if (value == 0)
       {
-        return Newer;
+        return Never;
       }
       // Covers 11 to 19 within each hundred, so 112 gives "112 часов" rather than "часа".
       if ((value%100 > 10) && (value%100 < 20))

@@ -18,14 +18,14 @@ namespace SIInformer2.Utils
       }
 
       var files = Directory.GetFiles (Paths.ColorSchemePath, "*.xaml");
-      var folders = new string[files.Length];
+      var themes = new string[files.Length];
       for (var i = 0; i < files.Length; i++)
       {
         // "Dark.xaml" becomes "Dark." and then "Dark" once dots are trimmed.
-        folders[i] = Path.ChangeExtension(Path.GetFileName(files[i]), "").Trim ('.');
+        themes[i] = Path.ChangeExtension(Path.GetFileName(files[i]), "").Trim ('.');
       }
       
-      return folders;
+      return themes;
     }
 
     public static ResourceDictionary GetThemeResourceDictionary (string theme)

@@ -206,7 +206,7 @@ namespace SIInformer2.Utils
                         int len;
                         do
                         {
-                            len = gz.Read(bufferUnzip, 0, 50 << 10);
+                            len = gz.Read(bufferUnzip, 0, bufferUnzip.Length);
                             ms.Write(bufferUnzip, 0, len);
                         } while (len > 0);
                         gz.Close();
@@ -305,10 +305,10 @@ namespace SIInformer2.Utils
             if (File.Exists(UpdateApplicationFileName)) File.Delete(UpdateApplicationFileName);
         }
 
-        private static UpdateFileInfo GetUpdateFileInfo(string p)
+        private static UpdateFileInfo GetUpdateFileInfo(string fileName)
         {
-            string fileSource = Path.Combine(AppDirectory, p);
-            var fi = new UpdateFileInfo() { FileName = p };
+            string fileSource = Path.Combine(AppDirectory, fileName);
+            var fi = new UpdateFileInfo() { FileName = fileName };
             try
             {
                 fi.Size = new FileInfo(fileSource).Length;

@@ -701,30 +701,30 @@ namespace SIInformer2.Window
         private void SortedMenuOpened(object sender, RoutedEventArgs e)
         {
             var menu = (ContextMenu)e.Source; // меню
-            string srtk; // тэг активного сордтирвочного признака
+            string sortPropertyTag; // тэг активного сордтирвочного признака
             switch (_setting.SortProperty)
             {
                 case "UpdateDateTime":
-                    srtk = "1";
+                    sortPropertyTag = "1";
                     break;
                 case "Name":
-                    srtk = "2";
+                    sortPropertyTag = "2";
                     break;
                 case "Properties.CreatedDateTime":
-                    srtk = "3";
+                    sortPropertyTag = "3";
                     break;
                 default:
                     throw new ArgumentException("_authorListVM.SortProperty");
             }
             // тэг активного направления сортировки
-            string srdk;
+            string sortDirectionTag;
             switch (_setting.SortDirection)
             {
                 case System.ComponentModel.ListSortDirection.Ascending:
-                    srdk = "4";
+                    sortDirectionTag = "4";
                     break;
                 case System.ComponentModel.ListSortDirection.Descending:
-                    srdk = "5";
+                    sortDirectionTag = "5";
                     break;
                 default:
                     throw new ArgumentOutOfRangeException();
@@ -739,8 +739,8 @@ namespace SIInformer2.Window
                     // Items without a Tag, such as import, themes and help, keep their check state
                     // untouched.
                     if (((MenuItem)item).Tag != null)
-                        itm.IsChecked = itm.Tag.ToString() == srtk ||
-                            itm.Tag.ToString() == srdk ||
+                        itm.IsChecked = itm.Tag.ToString() == sortPropertyTag ||
+                            itm.Tag.ToString() == sortDirectionTag ||
                             (itm.Tag.ToString() == "6" && _setting.UseGroup) ||
                             (itm.Tag.ToString() == "7" && _setting.ExtendedMode);
                 }
