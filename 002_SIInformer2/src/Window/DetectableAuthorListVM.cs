@@ -43,13 +43,13 @@ namespace SIInformer2.Window
         public void Add(string url, string name, string category, string comment)
         {
             // Extra data is applied only for a new entry; a duplicate keeps its existing data.
-            var da = Add(url);
-            if (da != null)
+            var detectableAuthor = Add(url);
+            if (detectableAuthor != null)
             {
-                da.InnerAuthor = Author.Get();
-                da.InnerAuthor.Name = name;
-                da.InnerAuthor.Properties.Tags = new[]{category};
-                da.InnerAuthor.Properties.Comment = comment;
+                detectableAuthor.InnerAuthor = Author.Get();
+                detectableAuthor.InnerAuthor.Name = name;
+                detectableAuthor.InnerAuthor.Properties.Tags = new[]{category};
+                detectableAuthor.InnerAuthor.Properties.Comment = comment;
             }
         }
 
@@ -110,7 +110,7 @@ namespace SIInformer2.Window
 
     public class DetectableAuthor : BindableObject
     {
-        private global::Logic.Author _innerAuthor;
+        private Author _innerAuthor;
 
         public string CreatedUrl { get; set; }
 

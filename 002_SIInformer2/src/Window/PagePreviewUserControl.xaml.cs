@@ -49,7 +49,7 @@ namespace SIInformer2.Window
 
         private void PreviewAuthorBooksListMouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            var l = LogManager.GetCurrentClassLogger();
+            var log = LogManager.GetCurrentClassLogger();
             var parser = PluginManager.GetInstance().GetParsePlugin(_author.Properties.Parser);
             // When no parser plugin matches the author's parser name, the double-click only logs a
             // warning.
@@ -64,7 +64,7 @@ namespace SIInformer2.Window
             }
             else
             {
-                l.Warn("Для автора '{0}' не найден парсер".Fmt(_author.Name));
+                log.Warn("Для автора '{0}' не найден парсер".Fmt(_author.Name));
             }
         }
     }

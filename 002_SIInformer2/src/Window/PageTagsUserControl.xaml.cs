@@ -114,13 +114,13 @@ namespace SIInformer2.Window
                                           RefreshTagsPanel();
                                         };
 
-                    var tagVb = new System.Windows.Controls.TextBlock(tagLink)
+                    var tagTextBlock = new System.Windows.Controls.TextBlock(tagLink)
                                     {
                                         VerticalAlignment = VerticalAlignment.Center,
                                         Margin = new Thickness(5)
                                     };
                     
-                    wrapPanel.Children.Add(tagVb);
+                    wrapPanel.Children.Add(tagTextBlock);
 
                 }
             }

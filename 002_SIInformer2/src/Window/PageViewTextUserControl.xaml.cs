@@ -30,24 +30,24 @@ namespace SIInformer2.Window
         public PageViewTextUserControl(string xaml) : this()
         {
             var reader = new StringReader(xaml);
-            var parserContext = new XmlTextReader(reader);
+            var xmlTextReader = new XmlTextReader(reader);
             // With no resolver, the XML reader fetches no external entities or DTDs referenced by
             // the text.
-            parserContext.XmlResolver = null;
-            var documentReader = XamlReader.Load(parserContext) as FlowDocument;
+            xmlTextReader.XmlResolver = null;
+            var document = XamlReader.Load(xmlTextReader) as FlowDocument;
 
             // Content whose root is not a FlowDocument is skipped, and the reader keeps its own
             // document.
-            if (documentReader!=null)
+            if (document!=null)
             {
-                xamlReader.Document = documentReader;
+                xamlReader.Document = document;
                 xamlReader.Document.ColumnWidth = 800;
             }            
             // Zoom and viewing mode come from the settings. MyFlowDocumentReader writes every
             // later change back, so the last values carry over to the next opened text.
             xamlReader.Zoom = Setting.GetInstance().FlowDocumentZoom;
             xamlReader.ViewingMode = Setting.GetInstance().FlowDocumentReaderViewingMode;
-            parserContext.Close();
+            xmlTextReader.Close();
         }
 
         public SimpleCommand CloseCommand { get; private set; }
