@@ -141,8 +141,7 @@ namespace SIInformer2.Logic
                     UpdateSyncIntervalAndStartTimer();
                     break;
                 case SyncProgressType.Complete:
-                    DateTime? nextAttemptDateTime = args.NextAttemptDateTime;
-                    if (nextAttemptDateTime != null)
+                    if (args.NextAttemptDateTime != null)
                     {
                         UpdateSyncIntervalAndStartTimer(args.NextAttemptDateTime);
                         break;
@@ -683,8 +682,7 @@ namespace SIInformer2.Logic
             {
                 return y.IsNew ? 1 : -1;
             }
-            int result;
-            result = Math.Sign(x.Properties.CreatedDateTime.Ticks - y.Properties.CreatedDateTime.Ticks);
+            int result = Math.Sign(x.Properties.CreatedDateTime.Ticks - y.Properties.CreatedDateTime.Ticks);
             if (result != 0)
             {
                 if (Setting.SortDirection != ListSortDirection.Ascending)
@@ -711,8 +709,7 @@ namespace SIInformer2.Logic
             {
                 return (x.Properties.IsIgnored ? 1 : -1);
             }
-            int result;
-            result = Math.Sign(x.UpdateDateTime.Ticks - y.UpdateDateTime.Ticks);
+            int result = Math.Sign(x.UpdateDateTime.Ticks - y.UpdateDateTime.Ticks);
             if (result != 0)
             {
                 if (Setting.SortDirection != ListSortDirection.Ascending)

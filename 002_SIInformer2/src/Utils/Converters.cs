@@ -149,11 +149,10 @@ namespace SIInformer2.Utils
                 {
                     s = s.Remove(0, 8);
                     s = s.Trim(new[] {'[', ']'});
-                    int a = int.Parse(s);
-                    object newS = values[a];
+                    int index = int.Parse(s);
                     // ToString here and double.Parse below both use the current culture, so a
                     // bound double round-trips.
-                    args[i] = newS.ToString();
+                    args[i] = values[index].ToString();
                 }
             }
 

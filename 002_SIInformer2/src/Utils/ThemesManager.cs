@@ -36,9 +36,7 @@ namespace SIInformer2.Utils
       using (var stream = File.OpenRead (path))
       {
         // A file whose root is not a ResourceDictionary yields null.
-        var resourceDictionary = XamlReader.Load (stream) as ResourceDictionary;
-
-        return resourceDictionary;
+        return XamlReader.Load (stream) as ResourceDictionary;
       }
     }
 

@@ -111,7 +111,7 @@ namespace SIInformer2.Window
             }
 
             // подписаться на завершение сеанса окна
-            SessionEndingEventHandler myEventHandler =
+            SystemEvents.SessionEnding +=
                 (o, e) =>
                     {
                         _log.Trace("Завершение сеанса Windows");
@@ -120,12 +120,10 @@ namespace SIInformer2.Window
                         // minimizing.
                         CloseClick(null, null);
                     };
-            SystemEvents.SessionEnding += myEventHandler;
 
             // обработчик перемещения окна
-            MouseButtonEventHandler mbeh = (o, e) => DragMove();
             // Any left-button press that no child handles starts dragging the window.
-            MouseLeftButtonDown += mbeh;
+            MouseLeftButtonDown += (o, e) => DragMove();
 
             // инициализация данных
             Loaded += MainWindowLoaded;
@@ -738,7 +736,7 @@ namespace SIInformer2.Window
                     var itm = (MenuItem)item;
                     // Items without a Tag, such as import, themes and help, keep their check state
                     // untouched.
-                    if (((MenuItem)item).Tag != null)
+                    if (itm.Tag != null)
                         itm.IsChecked = itm.Tag.ToString() == sortPropertyTag ||
                             itm.Tag.ToString() == sortDirectionTag ||
                             (itm.Tag.ToString() == "6" && _setting.UseGroup) ||

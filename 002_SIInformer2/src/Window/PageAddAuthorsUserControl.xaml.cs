@@ -208,31 +208,29 @@ namespace SIInformer2.Window
                 // file's encoding is unknown. Addresses found more than once are dropped by the
                 // list's duplicate check, so each count reports only new entries from that
                 // encoding.
-                int cn;
-
-                cn = DetectableAuthorListVM.GetCount();
+                int countOld = DetectableAuthorListVM.GetCount();
                 AddAsText(text);
-                _log.Info("[l2]" + "В список добавлено {0} авторов".Fmt(DetectableAuthorListVM.GetCount() - cn));
+                _log.Info("[l2]" + "В список добавлено {0} авторов".Fmt(DetectableAuthorListVM.GetCount() - countOld));
                 _log.Info("[l2]Кодировка UTF7");
-                cn = DetectableAuthorListVM.GetCount();
+                countOld = DetectableAuthorListVM.GetCount();
                 AddAsText(Encoding.UTF7.GetString(bytes));
-                _log.Info("[l2]" + "В список добавлено {0} авторов".Fmt(DetectableAuthorListVM.GetCount() - cn));
+                _log.Info("[l2]" + "В список добавлено {0} авторов".Fmt(DetectableAuthorListVM.GetCount() - countOld));
                 _log.Info("[l2]Кодировка UTF32");
-                cn = DetectableAuthorListVM.GetCount();
+                countOld = DetectableAuthorListVM.GetCount();
                 AddAsText(Encoding.UTF32.GetString(bytes));
-                _log.Info("[l2]" + "В список добавлено {0} авторов".Fmt(DetectableAuthorListVM.GetCount() - cn));
+                _log.Info("[l2]" + "В список добавлено {0} авторов".Fmt(DetectableAuthorListVM.GetCount() - countOld));
                 _log.Info("[l2]Кодировка Unicode");
-                cn = DetectableAuthorListVM.GetCount();
+                countOld = DetectableAuthorListVM.GetCount();
                 AddAsText(Encoding.Unicode.GetString(bytes));
-                _log.Info("[l2]" + "В список добавлено {0} авторов".Fmt(DetectableAuthorListVM.GetCount() - cn));
+                _log.Info("[l2]" + "В список добавлено {0} авторов".Fmt(DetectableAuthorListVM.GetCount() - countOld));
                 _log.Info("[l2]Кодировка 1251");
-                cn = DetectableAuthorListVM.GetCount();
+                countOld = DetectableAuthorListVM.GetCount();
                 AddAsText(Encoding.GetEncoding(1251).GetString(bytes));
-                _log.Info("[l2]" + "В список добавлено {0} авторов".Fmt(DetectableAuthorListVM.GetCount() - cn));
+                _log.Info("[l2]" + "В список добавлено {0} авторов".Fmt(DetectableAuthorListVM.GetCount() - countOld));
                 _log.Info("[l2]Кодировка 866");
-                cn = DetectableAuthorListVM.GetCount();
+                countOld = DetectableAuthorListVM.GetCount();
                 AddAsText(Encoding.GetEncoding(866).GetString(bytes));
-                _log.Info("[l2]" + "В список добавлено {0} авторов".Fmt(DetectableAuthorListVM.GetCount() - cn));
+                _log.Info("[l2]" + "В список добавлено {0} авторов".Fmt(DetectableAuthorListVM.GetCount() - countOld));
                 Analyze();
             }
         }
@@ -336,12 +334,12 @@ namespace SIInformer2.Window
                 // row's DetectableAuthor. If no ListBoxItem is found, GetParent returns null and
                 // the cast throws, which the catch handles.
                 var parent = VisualTreeHelper.GetParent((DependencyObject)e.Source);
-                while (!(((DependencyObject)(parent)) is ListBoxItem))
+                while (!(parent is ListBoxItem))
                 {
                     parent = VisualTreeHelper.GetParent(parent);
                 }
 
-                detectableAuthor = (DetectableAuthor)((ListBoxItem)((DependencyObject)(parent))).DataContext;
+                detectableAuthor = (DetectableAuthor)((ListBoxItem)parent).DataContext;
             }
             catch (Exception ex)
             {
@@ -367,12 +365,12 @@ namespace SIInformer2.Window
             try
             {
 
-                var parent = VisualTreeHelper.GetParent((DependencyObject)(e.Source));
-                while (!(((DependencyObject)parent) is ListBoxItem))
+                var parent = VisualTreeHelper.GetParent((DependencyObject)e.Source);
+                while (!(parent is ListBoxItem))
                 {
                     parent = VisualTreeHelper.GetParent(parent);
                 }
-                detectableAuthor = (DetectableAuthor)((ListBoxItem)((DependencyObject)parent)).DataContext;
+                detectableAuthor = (DetectableAuthor)((ListBoxItem)parent).DataContext;
             }
             catch (Exception ex)
             {
@@ -403,8 +401,7 @@ namespace SIInformer2.Window
             var listToLoop = detectableAuthor == null ? DetectableAuthorListVM.GetList(DetectableAuthorType.AnalyzeWait) : new List<DetectableAuthor> { detectableAuthor };
             if (listToLoop.Count == 0)
                 return;
-            AuthorList authorList;
-            authorList = AuthorListVM.GetInstance().AuthorList.GetCopyList();
+            AuthorList authorList = AuthorListVM.GetInstance().AuthorList.GetCopyList();
             _worker = new BackgroundWorker
             {
                 WorkerSupportsCancellation = true,
@@ -414,7 +411,6 @@ namespace SIInformer2.Window
             _worker.DoWork += WorkerDoWork;
             _worker.RunWorkerCompleted += WorkerRunWorkerCompleted;
             _worker.RunWorkerAsync(new object[] {listToLoop, authorList});
-            return;
         }
 
         private void WorkerRunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
@@ -540,12 +536,12 @@ namespace SIInformer2.Window
                 }
                 else
                 {
-                    var existAuthorUrl = authorList.FindAuthor(authorWithLastUpdate.URL);
+                    var existAuthor = authorList.FindAuthor(authorWithLastUpdate.URL);
                     // Authors marked as removed count as absent, so they can be added again.
-                    if (existAuthorUrl!=null && !existAuthorUrl.IsRemove)
+                    if (existAuthor!=null && !existAuthor.IsRemove)
                     {
-                        worker.ReportProgress(1, new object[] { detectableAuthor, DetectableAuthorType.Exists, existAuthorUrl });    
-                        _log.Info("[l2]" + "{0}/{1}: автор {2} уже есть в списке".Fmt(i + 1, detectableAuthors.Count, existAuthorUrl.Name));
+                        worker.ReportProgress(1, new object[] { detectableAuthor, DetectableAuthorType.Exists, existAuthor });    
+                        _log.Info("[l2]" + "{0}/{1}: автор {2} уже есть в списке".Fmt(i + 1, detectableAuthors.Count, existAuthor.Name));
                     }
                     else
                     {
